@@ -20,18 +20,20 @@ namespace TelmeVan
             // Parsing to ushort first keeps the argument numeric, so only 0 to 65535 reaches
             // netsh.
             string delete = "http delete sslcert ipport=0.0.0.0:" + portNumber;
-            Process process = Process.Start(new ProcessStartInfo("netsh", delete)
-                                            {RedirectStandardOutput = true, UseShellExecute = false, CreateNoWindow = true});
-            // Drain redirected output before waiting so netsh cannot block on a full pipe while
-            // WaitForExit waits on it.
-            while (!process.StandardOutput.EndOfStream)
-
+            using (Process process = Process.Start(new ProcessStartInfo("netsh", delete)
+                                                   {RedirectStandardOutput = true, UseShellExecute = false, CreateNoWindow = true}))
             {
-                process.StandardOutput.ReadLine();
-            }
+                // Drain redirected output before waiting so netsh cannot block on a full pipe while
+                // WaitForExit waits on it.
+                while (!process.StandardOutput.EndOfStream)
 
-            process.WaitForExit();
-            return process.ExitCode;
+                {
+                    process.StandardOutput.ReadLine();
+                }
+
+                process.WaitForExit();
+                return process.ExitCode;
+            }
         }
 
         public static void RemoveCertificate(string certThumbprint)

@@ -65,9 +65,12 @@ namespace TelmeVan
             try
             {
                 RemoveCertificate(thumb);
-                // Read the port before its key is deleted on the next line; a missing key or value
-                // throws here and skips the remaining deletions.
-                UnRegisterSslCert((string) Registry.LocalMachine.OpenSubKey("SOFTWARE\\Symelor\\SymelorSign").GetValue("Port"));
+                // Read the port, and close its key, before the key is deleted below; a missing key
+                // or value throws here and skips the remaining deletions.
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Symelor\\SymelorSign"))
+                {
+                    UnRegisterSslCert((string) key.GetValue("Port"));
+                }
                 DeleteRegKey("SymelorSign", "SOFTWARE\\Symelor", Registry.LocalMachine);
                 DeleteRegKey("shell", "kabasign", Registry.ClassesRoot);
                 

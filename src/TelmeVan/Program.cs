@@ -9,7 +9,6 @@ namespace TelmeVan
     internal class Program
     {
         public static int UnRegisterSslCert(string port)
-
         {
             ushort portNumber;
             if (!ushort.TryParse(port, out portNumber))
@@ -26,7 +25,6 @@ namespace TelmeVan
                 // Drain redirected output before waiting so netsh cannot block on a full pipe while
                 // WaitForExit waits on it.
                 while (!process.StandardOutput.EndOfStream)
-
                 {
                     process.StandardOutput.ReadLine();
                 }
@@ -59,8 +57,7 @@ namespace TelmeVan
         }
 
         private static void Main(string[] args)
-
-        {   
+        {
             string thumb = "18d30d77fad35d1b5b8cf6de33a8365534263c3f";
             try
             {
@@ -73,7 +70,6 @@ namespace TelmeVan
                 }
                 DeleteRegKey("SymelorSign", "SOFTWARE\\Symelor", Registry.LocalMachine);
                 DeleteRegKey("shell", "kabasign", Registry.ClassesRoot);
-                
             } catch (Exception e)
             {
                 Console.WriteLine(e);

@@ -63,7 +63,7 @@ namespace TelmeVan
             {
                 RemoveCertificate(thumb);
                 // Read the port, and close its key, before the key is deleted below; a missing key
-                // or value throws here and skips the remaining deletions.
+                // throws here and skips the remaining deletions, a missing value runs no netsh.
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Symelor\\SymelorSign"))
                 {
                     UnRegisterSslCert((string) key.GetValue("Port"));
